@@ -251,13 +251,13 @@ public class GameManager : MonoBehaviour
         languageCloseUI.spriteName = stringSum.ToString();
 
         stringSum.Replace("ask", "invite");
-        languageFacebookShare.spriteName = stringSum.ToString();
+        languageFacebookInvite.spriteName = stringSum.ToString();
 
         stringSum.Replace("invite", "request");
         languageFacebookRequest.spriteName = stringSum.ToString();
 
         stringSum.Replace("request", "share");
-        languageFacebookInvite.spriteName = stringSum.ToString();
+        languageFacebookShare.spriteName = stringSum.ToString();
 
         if (FB.IsLoggedIn)
             facebookLogin.spriteName = "logout";
