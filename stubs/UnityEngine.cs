@@ -384,13 +384,10 @@ namespace UnityEngine
 
     public enum SystemLanguage
     {
-        Chinese,
         English,
-        French,
         German,
         Japanese,
         Korean,
-        Spanish,
         Unknown
     }
 
