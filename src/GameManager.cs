@@ -377,7 +377,7 @@ public class GameManager : MonoBehaviour
 
                     // A hit needs the line and target angles within 12.8 of each other, which is
                     // slightly wider than the 9.9 miss margin in LineMove.
-                    if (Vector3.Distance(lineTransform.eulerAngles, targetTransform.eulerAngles) < 12.8f)
+                    if (Mathf.Abs(Mathf.DeltaAngle(lineTransform.eulerAngles.z, targetTransform.eulerAngles.z)) < 12.8f)
                     {
                         stageLife--;
                         stageText.text = stageLife.ToString();

@@ -350,6 +350,14 @@ namespace UnityEngine
         public static int frameCount;
     }
 
+    public static class Mathf
+    {
+        public static float Abs(float f) => Math.Abs(f);
+
+        // The shortest turn from current to target, in -180..180, across 0 where that is shorter.
+        public static float DeltaAngle(float current, float target) => ((target - current) % 360f + 540f) % 360f - 180f;
+    }
+
     public static class Random
     {
         private static readonly System.Random random = new System.Random();

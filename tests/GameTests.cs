@@ -46,7 +46,7 @@ public class GameTests : IDisposable
     private static GameManager.GameState state => (GameManager.GameState)typeof(GameManager).GetField("GS", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
 
     // How far apart the line and the target are, as the game compares them.
-    private float gap => Math.Abs(game.lineTransform.eulerAngles.z - game.targetTransform.eulerAngles.z);
+    private float gap => Math.Abs((game.lineTransform.eulerAngles.z - game.targetTransform.eulerAngles.z + 540f) % 360f - 180f);
 
     // A new run of the app: the network as given, then Awake, Start and the 0.4 s until Ready.
     private void Launch(bool online = true)
@@ -206,6 +206,17 @@ public class GameTests : IDisposable
 
         Do("tap Touch");
         Assert.Equal("fail", game.heroUI.spriteName);
+
+        // Across 0: as the line sets off from 0, a target at 355 is 5 degrees away, a hit.
+        Launch();
+        game.targetTransform.eulerAngles = Vector3.forward * 355f;
+        Do("tap Touch");
+
+        while (state != GameManager.GameState.Game)
+            host.Frame();
+
+        Do("tap Touch");
+        Assert.Equal("1", game.stageText.text);
     }
 
     [Fact]
