@@ -126,7 +126,7 @@ public class GameManager : MonoBehaviour
         Application.runInBackground = true;
         useGUILayout = false;
         // Keeps the screen awake, since play is short taps with long gaps between them.
-        Screen.sleepTimeout = (int)SleepTimeout.NeverSleep;
+        Screen.sleepTimeout = SleepTimeout.NeverSleep;
 
         PlayGamesPlatform.DebugLogEnabled = true;
         PlayGamesPlatform.Activate();
@@ -354,7 +354,7 @@ public class GameManager : MonoBehaviour
 
     private void ClickPosProc(Touch touch)
     {
-        hit = Physics2D.Raycast(subCamera.ScreenToWorldPoint((Vector3)touch.position), Vector2.zero);
+        hit = Physics2D.Raycast(subCamera.ScreenToWorldPoint(touch.position), Vector2.zero);
         Transform hitTransform = hit.transform;
 
         if (hitTransform != null)
@@ -507,7 +507,7 @@ public class GameManager : MonoBehaviour
                 buttonNameList.RemoveAt(ii);
             }
 
-            hit = Physics2D.Raycast(subCamera.ScreenToWorldPoint((Vector3)touch.position), Vector2.zero);
+            hit = Physics2D.Raycast(subCamera.ScreenToWorldPoint(touch.position), Vector2.zero);
             Transform hitTransform = hit.transform;
 
             if (hitTransform != null)
