@@ -41,7 +41,7 @@ public class GameManager : MonoBehaviour
 
     private int stage;
     private int stageLife;
-    private int directioNumber;
+    private int directionNumber;
 
     private int overNumber;
 
@@ -295,7 +295,7 @@ public class GameManager : MonoBehaviour
     {
         // Puts the target 60 to 150 degrees ahead of the line in the direction of travel, so there
         // is always some travel before it can be hit.
-        targetTransform.eulerAngles = lineTransform.eulerAngles + Vector3.forward * UnityEngine.Random.Range(60f, 150f) * (directioNumber > 0 ? 1 : -1);
+        targetTransform.eulerAngles = lineTransform.eulerAngles + Vector3.forward * UnityEngine.Random.Range(60f, 150f) * (directionNumber > 0 ? 1 : -1);
     }
 
     // Update is called once per frame
@@ -369,7 +369,7 @@ public class GameManager : MonoBehaviour
 
                 else if (GS.Equals(GameState.Game))
                 {
-                    if (directioNumber > 0)
+                    if (directionNumber > 0)
                         audioPlay[3].Play();
 
                     else
@@ -389,7 +389,7 @@ public class GameManager : MonoBehaviour
                         {
                             // The direction reverses after every hit, and TargetReset then places
                             // the new target ahead in that new direction.
-                            directioNumber *= -1;
+                            directionNumber *= -1;
                             TargetReset();
                             heroUI.spriteName = UnityEngine.Random.Range(0, 11).ToString();
                             StartCoroutine("HeroPositionMove");
@@ -831,7 +831,7 @@ public class GameManager : MonoBehaviour
         lightAlphaTween.ResetToBeginning();
         lightAlphaTween.PlayForward();
 
-        directioNumber = -160;
+        directionNumber = -160;
         // Stage N needs N hits; the counter shown is the number still required.
         stageLife = stage;
         stageText.text = stageLife.ToString();
@@ -1016,9 +1016,9 @@ public class GameManager : MonoBehaviour
         while (true)
         {
             yield return null;
-            // directioNumber is in degrees per second, and its sign picks the rotation direction.
+            // directionNumber is in degrees per second, and its sign picks the rotation direction.
             // -160 turns 160 degrees per second toward smaller angles.
-            lineVector.z += directioNumber * Time.deltaTime;
+            lineVector.z += directionNumber * Time.deltaTime;
 
             // Keeps the angle in 0..360, the same range eulerAngles reports for the target, so the
             // subtraction below is comparable.
@@ -1038,7 +1038,7 @@ public class GameManager : MonoBehaviour
             float targetZ = targetTransform.eulerAngles.z;
             float distanceZ;
 
-            if (directioNumber > 0)
+            if (directionNumber > 0)
                 distanceZ = lineVector.z - targetZ;
 
             else
