@@ -750,37 +750,37 @@ public class GameManager : MonoBehaviour
     /// </summary>
     private void GameService()
     {
-        Social.ReportScore(stage, "YOUR_LEADERBOARD_ID", (bool succes) => { return; });
+        Social.ReportScore(stage, "YOUR_LEADERBOARD_ID", (bool success) => { return; });
 
         if (stage >= 10)
-            Social.ReportProgress("YOUR_ACHIEVEMENT_ID_STAGE_10", 100.0f, (bool succes) => { return; });
+            Social.ReportProgress("YOUR_ACHIEVEMENT_ID_STAGE_10", 100.0f, (bool success) => { return; });
 
         if (stage >= 30)
-            Social.ReportProgress("YOUR_ACHIEVEMENT_ID_STAGE_30", 100.0f, (bool succes) => { return; });
+            Social.ReportProgress("YOUR_ACHIEVEMENT_ID_STAGE_30", 100.0f, (bool success) => { return; });
 
         if (stage >= 50)
-            Social.ReportProgress("YOUR_ACHIEVEMENT_ID_STAGE_50", 100.0f, (bool succes) => { return; });
+            Social.ReportProgress("YOUR_ACHIEVEMENT_ID_STAGE_50", 100.0f, (bool success) => { return; });
 
         if (stage >= 70)
-            Social.ReportProgress("YOUR_ACHIEVEMENT_ID_STAGE_70", 100.0f, (bool succes) => { return; });
+            Social.ReportProgress("YOUR_ACHIEVEMENT_ID_STAGE_70", 100.0f, (bool success) => { return; });
 
         if (stage >= 80)
-            Social.ReportProgress("YOUR_ACHIEVEMENT_ID_STAGE_80", 100.0f, (bool succes) => { return; });
+            Social.ReportProgress("YOUR_ACHIEVEMENT_ID_STAGE_80", 100.0f, (bool success) => { return; });
 
         if (stage >= 110)
-            Social.ReportProgress("YOUR_ACHIEVEMENT_ID_STAGE_110", 100.0f, (bool succes) => { return; });
+            Social.ReportProgress("YOUR_ACHIEVEMENT_ID_STAGE_110", 100.0f, (bool success) => { return; });
 
         if (stage >= 130)
-            Social.ReportProgress("YOUR_ACHIEVEMENT_ID_STAGE_130", 100.0f, (bool succes) => { return; });
+            Social.ReportProgress("YOUR_ACHIEVEMENT_ID_STAGE_130", 100.0f, (bool success) => { return; });
 
         if (stage >= 150)
-            Social.ReportProgress("YOUR_ACHIEVEMENT_ID_STAGE_150", 100.0f, (bool succes) => { return; });
+            Social.ReportProgress("YOUR_ACHIEVEMENT_ID_STAGE_150", 100.0f, (bool success) => { return; });
 
         if (stage >= 170)
-            Social.ReportProgress("YOUR_ACHIEVEMENT_ID_STAGE_170", 100.0f, (bool succes) => { return; });
+            Social.ReportProgress("YOUR_ACHIEVEMENT_ID_STAGE_170", 100.0f, (bool success) => { return; });
 
         if (stage >= 200)
-            Social.ReportProgress("YOUR_ACHIEVEMENT_ID_STAGE_200", 100.0f, (bool succes) => { return; });
+            Social.ReportProgress("YOUR_ACHIEVEMENT_ID_STAGE_200", 100.0f, (bool success) => { return; });
     }
 
     private void OnApplicationQuit()
