@@ -788,11 +788,11 @@ public class GameManager : MonoBehaviour
         LocalNotificationPush();
     }
 
-    private void OnApplicationPause(bool home)
+    private void OnApplicationPause(bool pause)
     {
         // pause is true when the app goes to the background, which is when the reminder is
         // scheduled.
-        if (home)
+        if (pause)
             LocalNotificationPush();
     }
 
