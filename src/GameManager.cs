@@ -512,7 +512,7 @@ public class GameManager : MonoBehaviour
 
             if (hitTransform != null)
             {
-                string spriteName = hitTransform.name;
+                string hitName = hitTransform.name;
 
                 // A release counts as a button press only if it lands within 0.2 world units of
                 // where the same finger went down, on the same object. A finger that slides off
@@ -523,10 +523,10 @@ public class GameManager : MonoBehaviour
                     {
                         if (exitObject.activeSelf)
                         {
-                            if (spriteName.Equals("Yes"))
+                            if (hitName.Equals("Yes"))
                                 Application.Quit();
 
-                            else if (spriteName.Equals("No"))
+                            else if (hitName.Equals("No"))
                             {
                                 clickObject.SetActive(false);
                                 exitObject.SetActive(false);
@@ -535,7 +535,7 @@ public class GameManager : MonoBehaviour
 
                         else if (evaluationObject.activeSelf)
                         {
-                            if (spriteName.Equals("Good"))
+                            if (hitName.Equals("Good"))
                             {
                                 // Review flow: step 0 asks the question. Good moves to step 1 and
                                 // Bad moves to step 2. A second Good in step 1 opens the store
@@ -562,7 +562,7 @@ public class GameManager : MonoBehaviour
                                 }
                             }
 
-                            else if (spriteName.Equals("Bad"))
+                            else if (hitName.Equals("Bad"))
                             {
                                 if (evaluationNumber.Equals(0))
                                 {
@@ -577,7 +577,7 @@ public class GameManager : MonoBehaviour
                                 }
                             }
 
-                            else if (spriteName.Equals("Close"))
+                            else if (hitName.Equals("Close"))
                             {
                                 clickObject.SetActive(false);
                                 evaluationObject.SetActive(false);
@@ -590,7 +590,7 @@ public class GameManager : MonoBehaviour
 
                         else if (facebookObject.activeSelf)
                         {
-                            if (spriteName.Equals("Login"))
+                            if (hitName.Equals("Login"))
                             {
                                 if (!FB.IsLoggedIn)
                                     FB.LogInWithReadPermissions(new List<string>() { "public_profile", "email", "user_friends" }, HandleResult);
@@ -605,23 +605,23 @@ public class GameManager : MonoBehaviour
                                 }
                             }
 
-                            else if (spriteName.Equals("Share"))
+                            else if (hitName.Equals("Share"))
                                 FB.ShareLink(new Uri("https://page.popgame.example/"));
 
-                            else if (spriteName.Equals("Request"))
+                            else if (hitName.Equals("Request"))
                                 FB.AppRequest("Come play Pop The ZenteTec!");
 
-                            else if (spriteName.Equals("Invite"))
+                            else if (hitName.Equals("Invite"))
                                 FB.Mobile.AppInvite(new Uri("https://invite.popgame.example/"));
 
-                            else if (spriteName.Equals("Close"))
+                            else if (hitName.Equals("Close"))
                             {
                                 clickObject.SetActive(false);
                                 facebookObject.SetActive(false);
                             }
                         }
 
-                        else if (spriteName.Equals("Facebook"))
+                        else if (hitName.Equals("Facebook"))
                         {
                             clickObject.SetActive(true);
 
@@ -650,7 +650,7 @@ public class GameManager : MonoBehaviour
                                 networkObject.SetActive(true);
                         }
 
-                        else if (spriteName.Equals("Rank"))
+                        else if (hitName.Equals("Rank"))
                         {
                             if (Application.internetReachability != NetworkReachability.NotReachable)
                             {
@@ -675,7 +675,7 @@ public class GameManager : MonoBehaviour
                             }
                         }
 
-                        else if (spriteName.Equals("Achievement"))
+                        else if (hitName.Equals("Achievement"))
                         {
                             if (Application.internetReachability != NetworkReachability.NotReachable)
                             {
@@ -698,10 +698,10 @@ public class GameManager : MonoBehaviour
                             }
                         }
 
-                        else if (spriteName.Equals("Evaluation"))
+                        else if (hitName.Equals("Evaluation"))
                             EvaluationReset();
 
-                        else if (spriteName.Equals("NoADS"))
+                        else if (hitName.Equals("NoADS"))
                         {
                             if (Application.internetReachability != NetworkReachability.NotReachable)
                                 inApp.BuyNonConsumable();
@@ -713,7 +713,7 @@ public class GameManager : MonoBehaviour
                             }
                         }
 
-                        else if (spriteName.Equals("Sound"))
+                        else if (hitName.Equals("Sound"))
                         {
                             soundEffect = !soundEffect;
 
